@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ButtonSave : MonoBehaviour
+{
+	public CanvasManager myCanvas;
+}
