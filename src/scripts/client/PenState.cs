@@ -3,7 +3,7 @@ using UnityEngine;
 public class PenState {
 	
 	public enum PEN_TYPE {
-		PICKER,
+		COLOR_DROPPER,
 		BLUR,
 		ERASER,
 		MARKER,

@@ -46,7 +46,7 @@ public class CanvasCommunication : MonoBehaviour
 	/// </summary>
 	void Awake()
 	{
-		useUdpForCanvasCommunication = false;
+		useUdpForCanvasCommunication = Config.USE_UDP_FOR_CANVAS_COMMUNICATION;
 		if (useUdpForCanvasCommunication)
 		{
 			InitializeUdpClient();

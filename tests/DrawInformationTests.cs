@@ -1,0 +1,29 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+public class DrawInformationTests
+{
+	[Fact]
+	public void ALineMadeByToStringParsesBackToTheSameStroke()
+	{
+		Vector2[] points = { new Vector2(0.1f, 0.25f), new Vector2(0.333333f, 0.9f), new Vector2(0.5f, 0.05f) };
+		DrawInformation info = new DrawInformation(points, 3, 0.0275f, new Color32(230, 40, 40, 255), PenState.PEN_TYPE.MARKER);
+		info.SourceClient = "127.0.0.3";
+
+		DrawInformation parsed = new DrawInformation(info.ToString());
+
+		Assert.Equal(3, parsed.AmountPoints);
+		Assert.Equal(points, parsed.Positions);
+		Assert.Equal(0.0275f, parsed.PenRadius);
+		Assert.Equal(info.PaintColor, parsed.PaintColor);
+		Assert.Equal("127.0.0.3", parsed.SourceClient);
+		Assert.Equal(PenState.PEN_TYPE.MARKER, parsed.PenType);
+	}
+
+	[Fact]
+	public void ALineWhosePointCountDoesNotMatchItsDataIsRefused()
+	{
+		Assert.Throws<FormatException>(() => new DrawInformation("0;3;0.02;255;0;0;255;127.0.0.1;5;0.1;0.1;0.2;0.2;"));
+	}
+}
