@@ -21,7 +21,6 @@ namespace UnityEngine
 	{
 		internal int id;
 		public string ipAddress { get; internal set; }
-		public override string ToString() => id.ToString();
 	}
 
 	public class NetworkView : Behaviour

@@ -77,7 +77,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() where T : class { return gameObject.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return gameObject.components.FirstOrDefault(type.IsInstanceOfType); }
-		public T[] GetComponents<T>() where T : class { return gameObject.GetComponents<T>(); }
 		public T[] GetComponentsInChildren<T>() where T : class { return gameObject.GetComponentsInChildren<T>(); }
 
 		internal Component Clone() { return (Component)MemberwiseClone(); }
