@@ -22,7 +22,7 @@ public static class Scenes
 	{
 		Host.AddScene("Benchmark", () =>
 		{
-			Shared shared = AddShared();
+			AddShared();
 			BenchmarkManager benchmark = new GameObject("BenchmarkManager").AddComponent<BenchmarkManager>();
 			benchmark.TexturesToBenchmark = new[] { new Texture2D(256, 256), new Texture2D(512, 512), new Texture2D(1024, 1024), new Texture2D(2048, 2048) };
 			benchmark.firstIndexToBenchmark = 2;

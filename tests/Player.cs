@@ -63,12 +63,7 @@ public static class Player
 	public static T Find<T>(string name) where T : class => Host.Objects.First(o => o.name == name).GetComponent<T>();
 
 	/// The canvas texture's pixel under a screen point (the canvas spans 220..900 by 20..700).
-	public static Color32 Pixel(float x, float y, int level = 0)
-	{
-		Texture2D canvas = Find<Renderer>("Canvas").material.mainTexture;
-		int size = canvas.width >> level;
-		return canvas.GetPixels32(level)[(int)((x - 220) / 680 * size) + (int)((y - 20) / 680 * size) * size];
-	}
+	public static Color32 Pixel(float x, float y, int level = 0) => Pixels(x, y, x, y, level)[0];
 
 	public static Color32[] Pixels(float x1, float y1, float x2, float y2, int level = 0)
 	{

@@ -51,6 +51,8 @@ namespace UnityEngine
 		public static NetworkPlayer player => new NetworkPlayer { ipAddress = address };
 		public static NetworkPlayer[] connections => server != null ? new[] { server.player } : clients.Select(c => c.player).ToArray();
 
+		private static bool Busy => listener != null || server != null || connecting;
+
 		public static bool HavePublicAddress()
 		{
 			byte[] ip = IPAddress.Parse(address).GetAddressBytes();
@@ -62,7 +64,7 @@ namespace UnityEngine
 
 		public static NetworkConnectionError InitializeServer(int connections, int listenPort, bool useNat)
 		{
-			if (listener != null || server != null || connecting) return NetworkConnectionError.AlreadyConnectedToAnotherServer;
+			if (Busy) return NetworkConnectionError.AlreadyConnectedToAnotherServer;
 			try
 			{
 				listener = new TcpListener(IPAddress.Parse(address), listenPort);
@@ -103,7 +105,7 @@ namespace UnityEngine
 
 		public static NetworkConnectionError Connect(string IP, int remotePort)
 		{
-			if (listener != null || server != null || connecting) return NetworkConnectionError.AlreadyConnectedToAnotherServer;
+			if (Busy) return NetworkConnectionError.AlreadyConnectedToAnotherServer;
 			connecting = true;
 			int s = session;
 			TcpClient tcp = new TcpClient(new IPEndPoint(IPAddress.Parse(address), 0));
@@ -190,9 +192,10 @@ namespace UnityEngine
 		{
 			bool isServer = listener != null;
 			if (!isServer && server == null) return;
-			if (target < 0 ? mode == RPCMode.All || (isServer && mode == RPCMode.Server) : isServer && target == 0)
+			bool forServer = target == 0 || (target < 0 && mode == RPCMode.Server);
+			if ((target < 0 && mode == RPCMode.All) || (isServer && forServer))
 				Run(name, args);
-			if (isServer && (target == 0 || (target < 0 && mode == RPCMode.Server))) return;
+			if (isServer && forServer) return;
 			byte[] message = Encode(name, mode, target, args);
 			if (!isServer) Write(server, message);
 			else clients.Where(c => target < 0 || c.player.id == target).ToList().ForEach(c => Write(c, message));
