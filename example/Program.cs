@@ -30,14 +30,14 @@ public static class Game
 		string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
 		switch (words.Length > 0 ? words[0] : string.Empty)
 		{
-			case "down": Host.SetPointer(float.Parse(words[1]), float.Parse(words[2])); Host.SetButton(true); break;
-			case "move": Host.SetPointer(float.Parse(words[1]), float.Parse(words[2])); break;
+			case "down" when words.Length > 2 && float.TryParse(words[1], out float x) && float.TryParse(words[2], out float y): Host.SetPointer(x, y); Host.SetButton(true); break;
+			case "move" when words.Length > 2 && float.TryParse(words[1], out float x) && float.TryParse(words[2], out float y): Host.SetPointer(x, y); break;
 			case "up": Host.SetButton(false); break;
 			case "escape": Host.PressEscape(); break;
 			case "pause": Host.Pause(); break;
 			case "show": Console.Write(Host.Show()); break;
-			case "wait":
-				Wait(float.Parse(words[1]));
+			case "wait" when words.Length > 1 && float.TryParse(words[1], out float seconds):
+				Wait(seconds);
 				return;
 			case "": break;
 			default: Console.WriteLine("Lines: down X Y, move X Y, up, escape, pause, wait SECONDS, show"); break;

@@ -36,7 +36,6 @@ public static class Scenes
 			Text("Title", 640, 580, 600, 80, "Paint Splash");
 			TitleScreenManager title = new GameObject("TitleScreenManager").AddComponent<TitleScreenManager>();
 			title.ButtonPaintMode = Button("ButtonPaintMode", 640, 420, 300, 70, "Paint mode").transform;
-			title.ButtonSplashMode = Button("ButtonSplashMode", 640, 330, 300, 70, "Splash mode").transform;
 			title.ButtonCredits = Button("ButtonCredits", 640, 240, 300, 70, "Credits").transform;
 			GameObject debugButton = Quad("ButtonEnableDebug", 1230, 670, 100, 100); // Hidden: no renderer.
 			debugButton.AddComponent<Collider>();
