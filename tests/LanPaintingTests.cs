@@ -84,11 +84,11 @@ public class LanPaintingTests
 
 		first.Type("wait 1", "escape", "wait 0.6", "down 640 360", "up");
 		string firstPicture = first.Sees("Finished saving", 10);
-		Assert.NotEqual(new Color32(255, 255, 255, 255), PixelOfSavedPicture(firstPicture, 400, 300));
-		Assert.NotEqual(new Color32(255, 255, 255, 255), PixelOfSavedPicture(firstPicture, 400, 600));
+		Assert.False(Player.IsWhite(PixelOfSavedPicture(firstPicture, 400, 300)));
+		Assert.False(Player.IsWhite(PixelOfSavedPicture(firstPicture, 400, 600)));
 
 		second.Type("escape", "wait 0.6", "down 640 360", "up");
 		string secondPicture = second.Sees("Finished saving", 10);
-		Assert.NotEqual(new Color32(255, 255, 255, 255), PixelOfSavedPicture(secondPicture, 400, 600)); // The server's canvas came with joining.
+		Assert.False(Player.IsWhite(PixelOfSavedPicture(secondPicture, 400, 600))); // The server's canvas came with joining.
 	}
 }
