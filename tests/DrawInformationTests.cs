@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -25,5 +26,26 @@ public class DrawInformationTests
 	public void ALineWhosePointCountDoesNotMatchItsDataIsRefused()
 	{
 		Assert.Throws<FormatException>(() => new DrawInformation("0;3;0.02;255;0;0;255;127.0.0.1;5;0.1;0.1;0.2;0.2;"));
+	}
+
+	[Fact]
+	public void ALineReadsAndWritesTheSameOnADeviceWithADecimalComma()
+	{
+		CultureInfo before = CultureInfo.CurrentCulture;
+		CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		comma.NumberFormat.NumberDecimalSeparator = ",";
+		comma.NumberFormat.NumberGroupSeparator = ".";
+		CultureInfo.CurrentCulture = comma;
+		try
+		{
+			DrawInformation info = new DrawInformation("0;2;0.012;230;40;40;255;credits;5;0.26;0.58;0.26;0.78;");
+			Assert.Equal(0.012f, info.PenRadius);
+			Assert.Equal(new Vector2(0.26f, 0.78f), info.Positions[1]);
+			Assert.Equal("0;2;0.012;230;40;40;255;credits;5;0.26;0.58;0.26;0.78;", info.ToString());
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = before;
+		}
 	}
 }

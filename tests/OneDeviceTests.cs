@@ -147,10 +147,27 @@ public class OneDeviceTests
 		Assert.False(IsWhite(Pixel(400, 300, 3)));
 		Assert.True(IsWhite(Pixel(400, 300, 0)));
 
+		Texture2D saved = new Texture2D(4, 4);
+		saved.LoadImage(Find<CanvasManager>("Canvas").GetImageAsPNG()); // The picture saved or sent now has the stroke.
+		Assert.False(IsWhite(saved.GetPixels32()[saved.width / 4 + saved.width * 28 / 68 * saved.width]));
+
 		Click(1230, 240); // Quality 4: full resolution, both strokes kept.
 		Type("wait 0.2");
 		Assert.False(IsWhite(Pixel(400, 600)));
 		Assert.False(IsWhite(Pixel(400, 300)));
+
+		Click(960, 240); // A picture an eighth of the canvas's size, red above white, received at quality 1.
+		int size = Find<Renderer>("Canvas").material.mainTexture.width / 8;
+		Texture2D received = new Texture2D(size, size);
+		received.SetPixels32(Enumerable.Range(0, size * size).Select(i => i < size * size / 2 ? new Color32(255, 255, 255, 255) : Red).ToArray(), 0);
+		Find<CanvasManager>("Canvas").SetImage(received.EncodeToPNG());
+		Type("wait 0.2");
+		Assert.Equal(Red, Pixel(400, 600, 3));
+		Assert.True(IsWhite(Pixel(400, 300, 3)));
+		Click(1230, 240);
+		Type("wait 0.2");
+		Assert.Equal(Red, Pixel(800, 600));
+		Assert.True(IsWhite(Pixel(400, 300)));
 	}
 
 	[Fact]
@@ -192,7 +209,10 @@ public class OneDeviceTests
 		Assert.True(Sees("\"Picture saved\""));
 		Assert.Matches("Finished saving .*PersistentData/Paint Splash/PaintSplash_.*\\.png", log.ToString());
 		Type("wait 0.5");
-		Click(640, 360);
+		log = CaptureConsole();
+		Click(1200, 40); // The back button confirms too.
+		Assert.Contains("Sound: color-click", log.ToString());
+		Assert.True(Until(() => !Seen.Contains("Picture saved"), 3));
 
 		Type("wait 1", "escape", "wait 0.6");
 		Click(640, 200); // Exit to main menu.

@@ -154,7 +154,8 @@ public class ConnectionFader : MonoBehaviour {
 				if( Input.GetKeyDown(KeyCode.Escape) || ButtonBack.OnScreenBackButtonClicked) {
 					if(TimeSincePopupTriggered >= DIALOG_MIN_TIME_BEFORE_CLICK) {
 						IsPopupMessageConfirmed = true;
-						MoveTextsOut();}
+						MoveTextsOut();
+						confirmCallback.Invoke();}
 				}
 			}
 		}

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 using System.Text;
 
 public class DrawInformation {
@@ -20,7 +21,7 @@ public class DrawInformation {
 		int splitIndex = 1;
 
 		this.AmountPoints = int.Parse (dataSplit [splitIndex++]);
-		this.PenRadius = float.Parse(dataSplit [splitIndex++]);
+		this.PenRadius = float.Parse(dataSplit [splitIndex++], CultureInfo.InvariantCulture);
 		this.PaintColor = new Color32(byte.Parse(dataSplit [splitIndex++]), byte.Parse(dataSplit [splitIndex++]), byte.Parse(dataSplit [splitIndex++]), byte.Parse(dataSplit [splitIndex++]));
 		this.SourceClient = dataSplit [splitIndex++];
 		this.PenType = (PenState.PEN_TYPE)int.Parse(dataSplit[splitIndex++]);
@@ -32,8 +33,8 @@ public class DrawInformation {
 
 		this.Positions = new Vector2[this.AmountPoints];
 		for (int i = 0; i < this.AmountPoints; i++) {
-			this.Positions[i].x = float.Parse(dataSplit [splitIndex++]);
-			this.Positions[i].y = float.Parse(dataSplit [splitIndex++]);
+			this.Positions[i].x = float.Parse(dataSplit [splitIndex++], CultureInfo.InvariantCulture);
+			this.Positions[i].y = float.Parse(dataSplit [splitIndex++], CultureInfo.InvariantCulture);
 		}
 	}
 
@@ -54,7 +55,7 @@ public class DrawInformation {
 		sb.Append (AmountPoints);
 		sb.Append (LINE_SPLIT_STRING);
 
-		sb.Append (PenRadius);
+		sb.Append (PenRadius.ToString(CultureInfo.InvariantCulture));
 		sb.Append (LINE_SPLIT_STRING);
 
 		sb.Append (PaintColor.r);
@@ -73,9 +74,9 @@ public class DrawInformation {
 		sb.Append (LINE_SPLIT_STRING);
 
 		for (int i = 0; i < AmountPoints; i++) {
-			sb.Append (Positions[i].x);
+			sb.Append (Positions[i].x.ToString(CultureInfo.InvariantCulture));
 			sb.Append (LINE_SPLIT_STRING);
-			sb.Append (Positions[i].y);
+			sb.Append (Positions[i].y.ToString(CultureInfo.InvariantCulture));
 			sb.Append (LINE_SPLIT_STRING);
 		}
 

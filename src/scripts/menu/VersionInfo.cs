@@ -7,10 +7,11 @@ public class VersionInfo : MonoBehaviour {
 	private string MyString;
 	private string MyStringDebug;
 	private GUIStyle MyStyle;
-	private Rect MyRect = new Rect(5, Screen.height - 25, 500, 20);
+	private Rect MyRect;
 	
 	// Use this for initialization
 	void Start () {
+		MyRect = new Rect(5, Screen.height - 25, 500, 20);
 		MyString = "v" + VersionNumber;
 		MyStringDebug = MyString + " (DEBUG)";
 		MyStyle = new GUIStyle();

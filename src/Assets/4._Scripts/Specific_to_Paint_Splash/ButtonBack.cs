@@ -26,6 +26,11 @@ public class ButtonBack : MonoBehaviour
 		ScreenshotManager.ImageFinishedSaving += ImageAssetSaved;
 	}
 
+	void OnDestroy()
+	{
+		ScreenshotManager.ImageFinishedSaving -= ImageAssetSaved;
+	}
+
 	/// <summary>
 	/// Update is called once per frame.
 	/// </summary>

@@ -95,11 +95,14 @@ public class CanvasCommunication : MonoBehaviour
 		//In the unthinkable case you want to avoid RPC and switch to a UDP broadcast solution
 		if (useUdpForCanvasCommunication)
 		{
-			while (lstReceivedMessages.Count > 0)
+			lock (lstReceivedMessages)
 			{
-				String strMessage = lstReceivedMessages[0];
-				lstReceivedMessages.RemoveAt(0);
-				ClientPlotDrawInformation(strMessage);
+				while (lstReceivedMessages.Count > 0)
+				{
+					String strMessage = lstReceivedMessages[0];
+					lstReceivedMessages.RemoveAt(0);
+					ClientPlotDrawInformation(strMessage);
+				}
 			}
 		}
 	}
@@ -275,12 +278,28 @@ public class CanvasCommunication : MonoBehaviour
 	private void EndAsyncReceive(IAsyncResult objResult)
 	{
 		IPEndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, 0);
-		byte[] returnData = objUDPClient.EndReceive(objResult, ref remoteEndPoint);
+		UdpClient client = objUDPClient;
+		if (client == null) // Closed in OnDestroy while the receive was pending.
+		{
+			return;
+		}
+		byte[] returnData;
+		try
+		{
+			returnData = client.EndReceive(objResult, ref remoteEndPoint);
+		}
+		catch (ObjectDisposedException)
+		{
+			return;
+		}
 
 		if (returnData.Length > 0 && !remoteEndPoint.Address.ToString().Equals(myLookup.GetMyIp()))
 		{
 			String strMessage = System.Text.Encoding.ASCII.GetString(returnData);
-			lstReceivedMessages.Add(strMessage);
+			lock (lstReceivedMessages)
+			{
+				lstReceivedMessages.Add(strMessage);
+			}
 		}
 
 		BeginAsyncReceive();

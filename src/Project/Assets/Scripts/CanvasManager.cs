@@ -291,10 +291,12 @@ public class CanvasManager : MonoBehaviour {
 	}
 	
 	public byte[] GetImageAsPNG() {
+		if (currentMipMapIndex > 0) { RecalculateMipMaps(); UpdateQualitySettings(); } // Level 0 is only drawn to at full quality.
 		return textureCopy.EncodeToPNG();
 	}
 	
 	public byte[] GetImageAsJPG() {
+		if (currentMipMapIndex > 0) { RecalculateMipMaps(); UpdateQualitySettings(); }
 		return textureCopy.EncodeToJPG();
 	}
 	
@@ -302,16 +304,19 @@ public class CanvasManager : MonoBehaviour {
 		Texture2D newImage = new Texture2D(4,4);
 		newImage.LoadImage(encodePNGImage);
 		Color32[] encodePixels = newImage.GetPixels32();
+		int fullTextureDimension = textureOriginal.width;
 		int pow2Mult = 0;
 		int pow2Div = 0;
-		if (newImage.width == currentTextureDimension * 2) pow2Mult = 1;
-		if (newImage.width * 2 == currentTextureDimension) pow2Div = 1;
-		if (newImage.width == currentTextureDimension * 4) pow2Mult = 2;
-		if (newImage.width * 4 == currentTextureDimension) pow2Div = 2;
-		for (int y=0; y<currentTextureDimension; y++) {
+		if (newImage.width == fullTextureDimension * 2) pow2Mult = 1;
+		if (newImage.width * 2 == fullTextureDimension) pow2Div = 1;
+		if (newImage.width == fullTextureDimension * 4) pow2Mult = 2;
+		if (newImage.width * 4 == fullTextureDimension) pow2Div = 2;
+		if (newImage.width == fullTextureDimension * 8) pow2Mult = 3;
+		if (newImage.width * 8 == fullTextureDimension) pow2Div = 3;
+		for (int y=0; y<fullTextureDimension; y++) {
 			int oy = ((y<<pow2Mult)>>pow2Div)*newImage.width;
-			int cy = y * currentTextureDimension;
-			for (int x=0; x<currentTextureDimension; x++) {
+			int cy = y * fullTextureDimension;
+			for (int x=0; x<fullTextureDimension; x++) {
 				Color32 pix = encodePixels[((x<<pow2Mult)>>pow2Div) + oy];
 				pixelsFullRes32[x + cy] = pix;
 				pixelsFullRes[x + cy] = pix;
@@ -319,7 +324,16 @@ public class CanvasManager : MonoBehaviour {
 		}
 		textureCopy.SetPixels32(pixelsFullRes32);
 		textureCopy.Apply(true);
+		Destroy(newImage);
 		
+		if (textureOriginal.mipmapCount > 1) {
+			pixelsHalfRes32 = textureCopy.GetPixels32(1);
+			pixelsHalfRes = textureCopy.GetPixels(1);
+			pixelsQuarterRes32 = textureCopy.GetPixels32(2);
+			pixelsQuarterRes = textureCopy.GetPixels(2);
+			pixelsEighthRes32 = textureCopy.GetPixels32(3);
+			pixelsEighthRes = textureCopy.GetPixels(3);
+		}
 		UpdateQualitySettings();
 	}
 

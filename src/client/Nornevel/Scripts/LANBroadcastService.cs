@@ -14,7 +14,7 @@ public class LANBroadcastService : MonoBehaviour {
 	private const float MIN_SECONDS_SEARCHING = 3.0f;
 	private const float RANDOM_EXTRA_SECONDS_SEARCHING = 2.0f; // So two devices started together don't both become server.
 
-	public string broadcastAddress = "127.255.255.255";
+	public string broadcastAddress = "255.255.255.255";
 
 	private UdpClient searchClient;
 	private UdpClient announceClient;
