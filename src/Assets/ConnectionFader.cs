@@ -33,8 +33,8 @@ public class ConnectionFader : MonoBehaviour {
 
 	// Extra things
 	ConfirmCallback confirmCallback;
-	DialogCallback1 myCallback1;
-	DialogCallback2 myCallback2;
+	DialogCallback1 yesCallback;
+	DialogCallback2 noCallback;
 
 	// singleton-like, used from anywhere
 	static ConnectionFader instance;
@@ -106,7 +106,7 @@ public class ConnectionFader : MonoBehaviour {
 						if( hit.collider.gameObject == this.screenTexts[centerTextIndex].gameObject) {
 							IsPopupMessageConfirmed = true;
 							MoveTextsOut();
-							myCallback1.Invoke();
+							yesCallback.Invoke();
 						}
 					}
 				}
@@ -127,7 +127,7 @@ public class ConnectionFader : MonoBehaviour {
 						if( hit.collider.gameObject == this.screenTexts[centerTextIndex+2].gameObject) {
 							IsPopupMessageConfirmed = true;
 							MoveTextsOut();
-							myCallback2.Invoke();
+							noCallback.Invoke();
 						}
 					}
 				}
@@ -273,8 +273,8 @@ public class ConnectionFader : MonoBehaviour {
 	public static void TriggerQuestionDialog(string question, string text1, string text2, DialogCallback1 yesCallback, DialogCallback2 noCallback) {
 		instance.isDisplayingNotification = false;
 		instance.nextNotificationMessage = null;
-		instance.myCallback1 = yesCallback;
-		instance.myCallback2 = noCallback;
+		instance.yesCallback = yesCallback;
+		instance.noCallback = noCallback;
 		instance.IsPopupMessageConfirmed = false;
 		instance.IsPopupMessageDialog = true;
 		instance.TimeSincePopupTriggered = 0;

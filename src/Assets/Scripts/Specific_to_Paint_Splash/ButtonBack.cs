@@ -78,7 +78,7 @@ public class ButtonBack : MonoBehaviour
 
 	private void SaveHelper()
 	{
-		string dateTime = "PaintSplash_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".png";
+		string fileName = "PaintSplash_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".png";
 
 		if (Application.platform == RuntimePlatform.Android ||
 		    Application.platform == RuntimePlatform.IPhonePlayer) // Assets are managed.
@@ -88,7 +88,7 @@ public class ButtonBack : MonoBehaviour
 				Path.GetDirectoryName(Application.persistentDataPath + Path.DirectorySeparatorChar +
 				                      RELATIVE_PATH_TO_FILE));
 
-			string fullPath = RELATIVE_PATH_TO_FILE + dateTime;
+			string fullPath = RELATIVE_PATH_TO_FILE + fileName;
 			StartCoroutine(ScreenshotManager.SaveExisting(myCanvas.GetImageAsPNG(), fullPath, true));
 		}
 		else
@@ -106,7 +106,7 @@ public class ButtonBack : MonoBehaviour
 				Path.GetDirectoryName(PATH_TO_FILE));
 
 			// Created pictures are stored in the same level as project.
-			string fullPath = PATH_TO_FILE + dateTime; 
+			string fullPath = PATH_TO_FILE + fileName; 
 			File.WriteAllBytes(fullPath, myCanvas.GetImageAsPNG());
 
 			ImageAssetSaved(fullPath);

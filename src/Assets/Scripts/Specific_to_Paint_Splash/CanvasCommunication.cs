@@ -231,15 +231,15 @@ public class CanvasCommunication : MonoBehaviour
 	/// <summary>
 	/// Setting a new canvas. Usually when initializing or when receiving an update from another client.
 	/// </summary>
-	/// <param name="info">Encoded image of the network canvas.</param>
+	/// <param name="encodedImage">Encoded image of the network canvas.</param>
 	[RPC]
-	private void ClientPlotPNGImage(byte[] info)
+	private void ClientPlotPNGImage(byte[] encodedImage)
 	{
 		ConnectionFader.DisableConnectionMessagesFromNowOn();
 
 		if (haveReceivedIncomingImageThisSession)
 		{
-			myCanvas.SetImage(info);
+			myCanvas.SetImage(encodedImage);
 
 			// Saved drawinformations that should override saved snapshot.
 			for (int i = nextHistoryEntrySend; i != nextHistoryEntryPut; i = (i + 1) % DRAWINFORMATION_BUFFER_SIZE)
@@ -250,7 +250,7 @@ public class CanvasCommunication : MonoBehaviour
 		else
 		{
 			haveReceivedIncomingImageThisSession = true;
-			myCanvas.SetImage(info);
+			myCanvas.SetImage(encodedImage);
 		}
 		haveReceivedIncomingImageAfterReconnect = true;
 	}

@@ -284,7 +284,7 @@ public class CanvasManager : MonoBehaviour {
 	
 	public void Draw(DrawInformation info) {
 		if (info.AmountPoints < AMOUNT_SPLINE_PART_PLOT_POINTS+1) {
-			DrawAsStraigtLines(info);
+			DrawAsStraightLines(info);
 		} else {
 			DrawAsSpline(info);
 		}
@@ -300,9 +300,9 @@ public class CanvasManager : MonoBehaviour {
 		return textureCopy.EncodeToJPG();
 	}
 	
-	public void SetImage(byte[] encodePNGImage) {
+	public void SetImage(byte[] encodedImage) {
 		Texture2D newImage = new Texture2D(4,4);
-		newImage.LoadImage(encodePNGImage);
+		newImage.LoadImage(encodedImage);
 		Color32[] encodePixels = newImage.GetPixels32();
 		int fullTextureDimension = textureOriginal.width;
 		int pow2Mult = 0;
@@ -337,7 +337,7 @@ public class CanvasManager : MonoBehaviour {
 		UpdateQualitySettings();
 	}
 
-	private void DrawAsStraigtLines(DrawInformation info) {
+	private void DrawAsStraightLines(DrawInformation info) {
 		int currentRadius = (int)(currentTextureDimension * info.PenRadius);
 		for (int li=0; li<info.AmountPoints-1; li++) {
 			int x1 = Mathf.Clamp((int)(info.Positions[li].x*currentTextureDimension), currentRadius, currentTextureDimension-currentRadius-1);
@@ -505,8 +505,8 @@ public class CanvasManager : MonoBehaviour {
 	private void DrawSinglePoint_Eraser(int PosX, int PosY, int radius) {
 		for (int y = PosY-radius; y <= PosY+radius; y+=2) {
 			int yValue = y * currentTextureDimension;
-			int cirlceX = CalcCircleX(y, PosY, radius);
-			for (int x = PosX-cirlceX; x <= PosX+cirlceX; x+=2) {
+			int circleX = CalcCircleX(y, PosY, radius);
+			for (int x = PosX-circleX; x <= PosX+circleX; x+=2) {
 				Color oldColor = currentPixels[x + yValue];
 				Color newColor = currentPixelsOriginal[x + yValue];
 				if (oldColor != newColor) {
@@ -593,8 +593,8 @@ public class CanvasManager : MonoBehaviour {
 	private void DrawSinglePoint_Spray(int PosX, int PosY, int radius, Color color) {
 		for (int y = PosY-radius; y <= PosY+radius; y+=2) {
 			int yValue = y * currentTextureDimension;
-			int cirlceX = CalcCircleX(y, PosY, radius);
-			for (int x = PosX-cirlceX; x <= PosX+cirlceX; x+=2) {
+			int circleX = CalcCircleX(y, PosY, radius);
+			for (int x = PosX-circleX; x <= PosX+circleX; x+=2) {
 				Color oldColor = currentPixels[x + yValue];
 				if (oldColor != color) {
 					Color blendedColor = Color.Lerp(oldColor, color, 0.08f);
@@ -609,16 +609,16 @@ public class CanvasManager : MonoBehaviour {
 		Color32 c = color;
 		for (int y = PosY-radius; y <= PosY+radius; y++) {
 			int yValue = y * currentTextureDimension;
-			int cirlceX = CalcCircleX(y, PosY, radius);
-			for (int x = PosX-cirlceX; x <= PosX+cirlceX; x++) {
+			int circleX = CalcCircleX(y, PosY, radius);
+			for (int x = PosX-circleX; x <= PosX+circleX; x++) {
 				currentPixels[x + yValue] = color;
 				currentPixels32[x + yValue] = c;
 			}
 		}
 	}
 	
-	private int CalcCircleX(int centerY, int drawY, int radius) {
-		float angle = Mathf.Asin(((float)centerY-(float)drawY)/(radius*1.05f));
+	private int CalcCircleX(int drawY, int centerY, int radius) {
+		float angle = Mathf.Asin((drawY-centerY)/(radius*1.05f));
 		int circleX = (int)(Mathf.Cos(angle)*radius+0.5f);
 		return circleX;
 	}
