@@ -12,7 +12,7 @@ public class FpsCounter : MonoBehaviour {
 	// Use this for initialization
 	void Awake()
 	{
-		textMesh = base.transform.GetComponent (typeof(TextMesh))as TextMesh;
+		textMesh = GetComponent<TextMesh>();
 	}
 
 	void Start () {

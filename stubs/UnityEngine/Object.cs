@@ -76,7 +76,6 @@ namespace UnityEngine
 		public Transform transform => gameObject.transform;
 
 		public T GetComponent<T>() where T : class { return gameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return gameObject.components.FirstOrDefault(type.IsInstanceOfType); }
 		public T[] GetComponentsInChildren<T>() where T : class { return gameObject.GetComponentsInChildren<T>(); }
 
 		internal Component Clone() { return (Component)MemberwiseClone(); }

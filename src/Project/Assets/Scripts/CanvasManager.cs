@@ -63,7 +63,7 @@ public class CanvasManager : MonoBehaviour {
 	
 	void Awake() {	
 		for (int i=0; i<AMOUNT_SPLINE_PART_PLOT_POINTS; i++) {
-			float t = (float)i/(float)AMOUNT_SPLINE_PART_PLOT_POINTS;
+			float t = (float)i/AMOUNT_SPLINE_PART_PLOT_POINTS;
 			splineWeight0[i] = (1-t)*(1-t)*(1-t)/6;
 			splineWeight1[i] = ((t+2.0f)*(1-t)*(1-t)+(t+1.0f)*(1-t)*(2-t)+t*(2-t)*(2-t))/6.0f;
 			splineWeight2[i] = ((t+1.0f)*(t+1.0f)*(1-t)+t*(t+1.0f)*(2-t)+t*t*(3-t))/6.0f;
@@ -224,8 +224,8 @@ public class CanvasManager : MonoBehaviour {
 				} else if (PenState.activePressType == PenState.PRESS_TYPE.NONE) { // New press inside
 					
 					if (PenState.GetActivePenType() == PenState.PEN_TYPE.COLOR_DROPPER) {
-						int clampedPosX = Mathf.Clamp((int)(posX*(float)currentTextureDimension), 0, currentTextureDimension-1);
-						int clampedPosY = Mathf.Clamp((int)(posY*(float)currentTextureDimension), 0, currentTextureDimension-1);
+						int clampedPosX = Mathf.Clamp((int)(posX*currentTextureDimension), 0, currentTextureDimension-1);
+						int clampedPosY = Mathf.Clamp((int)(posY*currentTextureDimension), 0, currentTextureDimension-1);
 						Color32 newColor = currentPixels32[clampedPosX + clampedPosY * currentTextureDimension];
 						PenState.activeColor = newColor;
 						ColorSelectorSubColors.SetSelectedColor(newColor, false);
@@ -425,8 +425,8 @@ public class CanvasManager : MonoBehaviour {
 		float drawDensity = DRAW_DENSITY_ERASER;
 		int amountSinglePlot = (int)(Mathf.Max(Mathf.Abs(PosX2 - PosX1), Mathf.Abs(PosY2 - PosY1)) * drawDensity) + 1;
 		for (int numPoint = 1; numPoint <= amountSinglePlot; numPoint++) {
-			int xModifier = (int)((float)currentTextureDimension * (Random.value*0.02f-0.01f));
-			int yModifier = (int)((float)currentTextureDimension * (Random.value*0.02f-0.01f));
+			int xModifier = (int)(currentTextureDimension * (Random.value*0.02f-0.01f));
+			int yModifier = (int)(currentTextureDimension * (Random.value*0.02f-0.01f));
 			int DrawPositionX = PosX1 + (PosX2-PosX1)*numPoint/amountSinglePlot + xModifier;
 			int DrawPositionY = PosY1 + (PosY2-PosY1)*numPoint/amountSinglePlot + yModifier;
 			DrawPositionX = Mathf.Clamp(DrawPositionX, currentRadius, currentTextureDimension-currentRadius-1);
@@ -454,8 +454,8 @@ public class CanvasManager : MonoBehaviour {
 		float drawDensity = DRAW_DENSITY_SPRAY;
 		int amountSinglePlot = (int)(Mathf.Max(Mathf.Abs(PosX2 - PosX1), Mathf.Abs(PosY2 - PosY1)) * drawDensity) + 1;
 		for (int numPoint = 1; numPoint <= amountSinglePlot; numPoint++) {
-			int xModifier = (int)((float)currentTextureDimension * (Random.value*0.02f-0.01f));
-			int yModifier = (int)((float)currentTextureDimension * (Random.value*0.02f-0.01f));
+			int xModifier = (int)(currentTextureDimension * (Random.value*0.02f-0.01f));
+			int yModifier = (int)(currentTextureDimension * (Random.value*0.02f-0.01f));
 			int DrawPositionX = PosX1 + (PosX2-PosX1)*numPoint/amountSinglePlot + xModifier;
 			int DrawPositionY = PosY1 + (PosY2-PosY1)*numPoint/amountSinglePlot + yModifier;
 			DrawPositionX = Mathf.Clamp(DrawPositionX, currentRadius, currentTextureDimension-currentRadius-1);
