@@ -47,7 +47,7 @@ public static class Scenes
 
 		Host.AddScene("PaintMode", () =>
 		{
-			Shared shared = AddShared();
+			Shared shared = AddShared(true);
 			PaintModeManager manager = new GameObject("PaintModeManager").AddComponent<PaintModeManager>();
 			manager.myLookup = shared.lookup;
 			manager.fadeTime = 1f;
@@ -95,8 +95,6 @@ public static class Scenes
 			for (int i = 0; i < 4; i++)
 				Button("QualityButton" + (i + 1), 960 + i * 90, 240, 80, 50, "Quality " + (i + 1)).AddComponent<SetQualitySetting>().MyQualitySetting = i;
 
-			AddButtonBack(shared);
-
 			GameObject hello = new GameObject("Communication");
 			hello.AddComponent<NetworkView>();
 			Communication communication = hello.AddComponent<Communication>();
@@ -121,15 +119,14 @@ public static class Scenes
 
 		Host.AddScene("Credits", () =>
 		{
-			Shared shared = AddShared();
+			Shared shared = AddShared(true);
 			string recording = Path.Combine(AppContext.BaseDirectory, "Recordings", "Credits.txt");
 			shared.communication.Recordings = new[] { new TextAsset(File.ReadAllText(recording)) };
-			AddButtonBack(shared);
 		});
 	}
 
-	// Camera, sound, fader, network lookup, client, server, the canvas and the info texts.
-	private static Shared AddShared()
+	// Camera, sound, fader, network lookup, client, server, the canvas and the info texts; ButtonBack where the scene has it.
+	private static Shared AddShared(bool withButtonBack = false)
 	{
 		Shared shared = new Shared();
 		AddCamera();
@@ -166,6 +163,7 @@ public static class Scenes
 		shared.communication.myCanvas = shared.canvas;
 		shared.communication.info1 = shared.info[0];
 
+		if (withButtonBack) AddButtonBack(shared); // Before the fader: ButtonBack updates first, as the game's script execution order sets.
 		shared.fader = AddFader(shared.client);
 		Text("FpsCounter", 1090, 140, 340, 24, string.Empty).gameObject.AddComponent<FpsCounter>();
 		return shared;

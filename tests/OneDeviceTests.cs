@@ -185,6 +185,8 @@ public class OneDeviceTests
 		Assert.True(Until(() => !Seen.Contains("OPTIONS:"), 3));
 		Type("escape", "wait 0.6", "escape");
 		Assert.True(Until(() => !Seen.Contains("OPTIONS:"), 3));
+		Type("wait 1.5"); // The back key cancels it, and it stays closed.
+		Assert.DoesNotContain("OPTIONS:", Seen);
 
 		Click(1200, 40); // The on-screen back button.
 		Assert.True(Sees("\"Save picture\""));
