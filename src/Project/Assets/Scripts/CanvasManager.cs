@@ -303,7 +303,7 @@ public class CanvasManager : MonoBehaviour {
 	public void SetImage(byte[] encodedImage) {
 		Texture2D newImage = new Texture2D(4,4);
 		newImage.LoadImage(encodedImage);
-		Color32[] encodePixels = newImage.GetPixels32();
+		Color32[] newImagePixels = newImage.GetPixels32();
 		int fullTextureDimension = textureOriginal.width;
 		int pow2Mult = 0;
 		int pow2Div = 0;
@@ -317,7 +317,7 @@ public class CanvasManager : MonoBehaviour {
 			int oy = ((y<<pow2Mult)>>pow2Div)*newImage.width;
 			int cy = y * fullTextureDimension;
 			for (int x=0; x<fullTextureDimension; x++) {
-				Color32 pix = encodePixels[((x<<pow2Mult)>>pow2Div) + oy];
+				Color32 pix = newImagePixels[((x<<pow2Mult)>>pow2Div) + oy];
 				pixelsFullRes32[x + cy] = pix;
 				pixelsFullRes[x + cy] = pix;
 			}
